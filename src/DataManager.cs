@@ -69,4 +69,13 @@ public class DataManager : MonoBehaviour {
 
 		Manager.instance.gameManager.SetPlayerInventoryFish(playerFish);
 	}
+
+	/// <summary>
+	/// 1 steers by touch, anything else with the joystick; it takes effect when the player next spawns.
+	/// </summary>
+	public void SetControlMethod(int _value) {
+		
+		Manager.instance.storageManager.SaveInt("settingsControlMethod", _value);
+		settingsControlMethod = _value;
+	}
 }

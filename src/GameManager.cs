@@ -960,7 +960,8 @@ public enum GameState
 {
     InMenu = 1,
     Playing = 2,
-    Ended = 3
+    Ended = 3,
+    Ending = 4
 }
 
 public class MapItem
