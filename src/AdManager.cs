@@ -122,7 +122,7 @@ public class AdManager : MonoBehaviour {
 			long timeNow = Manager.instance.helperManager.UnixTimeNow();
 		
 			// Disable ads if previous ad was displayed within specified interval
-			if(timePreviousAd < timeNow && timeNow - timePreviousAd < 60) {
+			if(timePreviousAd <= timeNow && timeNow - timePreviousAd < 60) {
 			
 				return false;
 			}

@@ -149,24 +149,24 @@ namespace UnityEngine
 
 	public class Component : Object
 	{
-		internal GameObject owner;
+		internal GameObject attachedTo;
 		internal bool awoken;
 		internal bool started;
 		internal Component original;
 
-		public GameObject gameObject { get { return owner; } }
-		public Transform transform { get { return owner.transform; } }
-		public string tag { get { return owner.tag; } }
-		public override string name { get { return owner.name; } set { owner.name = value; } }
+		public GameObject gameObject { get { return attachedTo; } }
+		public Transform transform { get { return attachedTo.transform; } }
+		public string tag { get { return attachedTo.tag; } }
+		public override string name { get { return attachedTo.name; } set { attachedTo.name = value; } }
 
 		public T GetComponent<T>()
 		{
-			return owner.GetComponent<T>();
+			return attachedTo.GetComponent<T>();
 		}
 
 		public T[] GetComponents<T>()
 		{
-			return owner.GetComponents<T>();
+			return attachedTo.GetComponents<T>();
 		}
 	}
 
@@ -304,7 +304,7 @@ namespace UnityEngine
 
 		internal Component Attach(Component _component)
 		{
-			_component.owner = this;
+			_component.attachedTo = this;
 			components.Add(_component);
 			return _component;
 		}
