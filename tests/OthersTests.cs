@@ -78,6 +78,16 @@ public class OthersTests : GameTest
 		PhotonServer.Deliver(actor, _code, SimpleBSON.Dump(content));
 	}
 
+	/// <summary>
+	/// The local player, with 40 points, is eaten by a far bigger remote player.
+	/// </summary>
+	private void DieByABiggerRemote()
+	{
+		JoinWithRemote(new Vector3(10, 0, 0), 100000);
+		Data.score = 40;
+		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
+	}
+
 	private static BSONObject LastSent(byte _code)
 	{
 		return SimpleBSON.Load((byte[])PhotonServer.sent.Last(sent => sent.code == _code).content);
@@ -179,8 +189,7 @@ public class OthersTests : GameTest
 	[Fact]
 	public void ABiggerRemotesHitKillsTheLocalPlayerWhoSendsItsDeath()
 	{
-		JoinWithRemote(new Vector3(10, 0, 0), 100000);
-		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
+		DieByABiggerRemote();
 		Assert.Equal(2, Data.state);
 		Assert.Equal(GameState.Ending, Game.gameManager.gameState);
 		BSONObject death = LastSent(1);
@@ -206,9 +215,7 @@ public class OthersTests : GameTest
 	[Fact]
 	public void DeathEndsInTheGameOverMenuWithTheScoreTheScreenshotAndTheAd()
 	{
-		JoinWithRemote(new Vector3(10, 0, 0), 100000);
-		Data.score = 40;
-		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
+		DieByABiggerRemote();
 		Run("wait 0.7");
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "share.png")));
 		Assert.True(Game.audioManager.soundfxCameraShutter.isPlaying);
@@ -229,9 +236,7 @@ public class OthersTests : GameTest
 	[Fact]
 	public void PlayAgainRespawnsTheFishBlinkingThenPlayingAndTellsEveryone()
 	{
-		JoinWithRemote(new Vector3(10, 0, 0), 100000);
-		Data.score = 40;
-		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
+		DieByABiggerRemote();
 		Run("wait 3");
 		PhotonServer.sent.Clear();
 		Run("UIManager.PlayAgain");

@@ -123,7 +123,9 @@ public class PlayTests : GameTest
 		Assert.Equal("Level 3", Label("Canvas/Ingame Menu/Ingame Level Label"));
 		Assert.Equal("3", Local.nametag.Find("Ingame Name Label/Level/Level Label").GetComponent<TMPro.TextMeshProUGUI>().text);
 		Run("wait 2");
-		Assert.Equal(1 + Game.gameManager.GetLevelProgression(Data.score) * 3, Local.playerTransform.localScale.x, 3);
+		float scale = 1 + Game.gameManager.GetLevelProgression(Data.score) * 3;
+		Assert.Equal(scale, Local.playerTransform.localScale.x, 3);
+		Assert.Equal(7 + scale - 1, Camera.main.orthographicSize, 3);
 	}
 
 	[Fact]
