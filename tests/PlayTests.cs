@@ -44,6 +44,9 @@ public class PlayTests : GameTest
 		Run("wait 2.5");
 		Assert.True(Game.audioManager.musicIngame.isPlaying);
 		Assert.False(Game.audioManager.musicMainMenu.isPlaying);
+		float volume;
+		Assert.True(Game.audioManager.audioMixer.GetFloat("musicVolume", out volume));
+		Assert.Equal(0, volume);
 	}
 
 	[Fact]
@@ -121,6 +124,7 @@ public class PlayTests : GameTest
 		Assert.Equal(99 + 2 * 2, Data.score);
 		Assert.Equal(3, Data.level);
 		Assert.Equal("Level 3", Label("Canvas/Ingame Menu/Ingame Level Label"));
+		Assert.True(Game.audioManager.soundfxLevelUp.isPlaying);
 		Assert.Equal("3", Local.nametag.Find("Ingame Name Label/Level/Level Label").GetComponent<TMPro.TextMeshProUGUI>().text);
 		Run("wait 2");
 		float scale = 1 + Game.gameManager.GetLevelProgression(Data.score) * 3;

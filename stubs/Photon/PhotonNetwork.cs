@@ -24,7 +24,7 @@ public class PhotonPlayer
 	}
 }
 
-public enum PhotonTargets { All, Others, MasterClient }
+public enum PhotonTargets { All }
 
 public class PhotonMessageInfo
 {

@@ -63,11 +63,7 @@ namespace UnityEngine
 	public enum RigidbodyConstraints2D
 	{
 		None = 0,
-		FreezePositionX = 1,
-		FreezePositionY = 2,
-		FreezePosition = 3,
-		FreezeRotation = 4,
-		FreezeAll = 7
+		FreezePosition = 3
 	}
 
 	public class Rigidbody2D : Component
@@ -89,11 +85,9 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		public GameObject gameObject { get; private set; }
-		public Collider2D collider { get; private set; }
 
 		internal Collision2D(Collider2D _other)
 		{
-			collider = _other;
 			gameObject = _other.gameObject;
 		}
 	}

@@ -16,19 +16,9 @@ namespace UnityEngine
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 
-		public static T Instantiate<T>(T _original) where T : Object
-		{
-			return (T)(Object)Clone(_original as GameObject, null, null, null);
-		}
-
 		public static GameObject Instantiate(GameObject _original, Transform _parent)
 		{
 			return Clone(_original, null, null, _parent);
-		}
-
-		public static GameObject Instantiate(GameObject _original, Vector3 _position, Quaternion _rotation)
-		{
-			return Clone(_original, _position, _rotation, null);
 		}
 
 		/// <summary>
