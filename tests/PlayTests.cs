@@ -27,8 +27,9 @@ public class PlayTests : GameTest
 	[Fact]
 	public void PlayJoinsARoomAndSpawnsThePlayerTheWorldAndTheIngameMusic()
 	{
-		Join();
+		Run("UIManager.Play", "UIManager.Play", "wait 0.1");
 		Assert.True(PhotonNetwork.inRoom);
+		Assert.Single(Game.gameManager.players);
 		Assert.Equal(GameState.Playing, Game.gameManager.gameState);
 		Assert.Equal(FishSkin.Piranha_Orange, PlayerPart("Group/Body").GetChild(0).GetComponent<FishScript>().skin);
 		Assert.Equal("Player", Local.nametag.Find("Ingame Name Label").GetComponent<TMPro.TextMeshProUGUI>().text);
@@ -41,6 +42,8 @@ public class PlayTests : GameTest
 		Assert.Equal(11, world.childCount);
 		Assert.Equal(20, Powerups.childCount);
 		Assert.Equal(600, Swimmers.childCount);
+		world.name = "Seen";
+		Assert.Null(GameObject.Find("World1(Clone)"));
 		Run("wait 2.5");
 		Assert.True(Game.audioManager.musicIngame.isPlaying);
 		Assert.False(Game.audioManager.musicMainMenu.isPlaying);
@@ -246,8 +249,10 @@ public class PlayTests : GameTest
 	[Fact]
 	public void TheMenuButtonLeavesTheRoomAndClearsTheGame()
 	{
-		Join();
 		Run("UIManager.BackToMenu", "wait 0.04");
+		Assert.False(PhotonNetwork.inRoom);
+		Join();
+		Run("UIManager.BackToMenu", "UIManager.BackToMenu", "wait 0.04");
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Equal(GameState.Ended, Game.gameManager.gameState);
 		Assert.Null(Game.gameManager.players);
@@ -258,5 +263,8 @@ public class PlayTests : GameTest
 		Assert.True(GameObject.Find("Canvas/Main Menu") != null);
 		Run("wait 2.5");
 		Assert.True(Game.audioManager.musicMainMenu.isPlaying);
+		Join();
+		Assert.Single(Game.gameManager.players);
+		Assert.Equal(600, Swimmers.childCount);
 	}
 }

@@ -94,15 +94,22 @@ public static class PhotonNetwork
 
 	/// <summary>
 	/// Fails while no room is open: with one client in the process, there is none to join.
+	/// Refused (false, no callback) while in a room, as the game server does; so is CreateRoom.
 	/// </summary>
 	public static bool JoinRandomRoom()
 	{
+		if(inRoom) {
+			return false;
+		}
 		EngineLoop.Broadcast("OnPhotonRandomJoinFailed", (object)new object[] { (short)32760, "No match found" });
 		return true;
 	}
 
 	public static bool CreateRoom(string _roomName)
 	{
+		if(inRoom) {
+			return false;
+		}
 		inRoom = true;
 		isMasterClient = true;
 		player = new PhotonPlayer(1);
@@ -111,10 +118,13 @@ public static class PhotonNetwork
 	}
 
 	/// <summary>
-	/// Destroys the room's networked objects here, as PUN does on leaving.
+	/// Destroys the room's networked objects here, as PUN does on leaving; refused while in no room.
 	/// </summary>
 	public static bool LeaveRoom()
 	{
+		if(!inRoom) {
+			return false;
+		}
 		foreach(GameObject gameObject in networkObjects.ToArray()) {
 			Object.Destroy(gameObject);
 		}
