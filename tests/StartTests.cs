@@ -124,4 +124,20 @@ public class StartTests : GameTest
 		Run("DebugManager.DebugMessage hello");
 		Assert.Equal("hello", Label("Canvas/Debug Label"));
 	}
+
+	[Fact]
+	public void MalformedCommandsAreAnsweredAsUnknownAndATextParameterTakesTheRestOfTheLine()
+	{
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter output = new System.IO.StringWriter();
+		System.Console.SetOut(output);
+		try {
+			Run("wait", "stick 1", "touch 1", "DataManager.SetPlayerFish abc", "UIManager.SetPlayerNickName Ann Lee");
+		} finally {
+			System.Console.SetOut(console);
+		}
+		Assert.Equal(new[] { "Unknown command: wait", "Unknown command: stick 1", "Unknown command: touch 1", "Unknown command: DataManager.SetPlayerFish abc" }, output.ToString().Split(System.Environment.NewLine, System.StringSplitOptions.RemoveEmptyEntries).Where(line => line.StartsWith("Unknown")));
+		Join();
+		Assert.Equal("Ann Lee", Local.nametag.Find("Ingame Name Label").GetComponent<TMPro.TextMeshProUGUI>().text);
+	}
 }
