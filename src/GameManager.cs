@@ -152,9 +152,8 @@ public class GameManager : MonoBehaviour
     {
         // Turns off all logging through Unity's default logger.
         Debug.logger.logEnabled = false;
-        // Anti-aliasing need android 4.1 or higher.
-        int androidSdkVersion = GetAndroidSDKVersion();
-        if (androidSdkVersion >= 16)
+        // Anti-aliasing need android 4.1 or higher; the SDK version is only read on Android.
+        if (Application.platform != RuntimePlatform.Android || GetAndroidSDKVersion() >= 16)
         {
             QualitySettings.antiAliasing = 2;
         }

@@ -69,6 +69,16 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
+	public void OffAndroidTheGameStillStartsAndPlays()
+	{
+		Boot(() => Application.platform = RuntimePlatform.LinuxEditor);
+		Assert.Equal(2, QualitySettings.antiAliasing);
+		Join();
+		Assert.NotNull(Local);
+		Assert.Equal(600, Swimmers.childCount);
+	}
+
+	[Fact]
 	public void AchievementIsReportedOncePerDeviceAndLoggedEveryTime()
 	{
 		Run("AchievementsManager.CompleteAchivement 2", "AchievementsManager.CompleteAchivement 2");

@@ -103,6 +103,7 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			Random.InitState(0);
 			Input.Reset();
+			Application.platform = RuntimePlatform.Android;
 			PlayerPrefs.Reset();
 			Resources.assets.Clear();
 			Social.Active = null;
