@@ -120,73 +120,73 @@ public class FishScript : MonoBehaviour {
 		switch(_skin)
 		{
 			default:
-				hairDefaultColor = hairSVGRenderer.color = new Color32(255, 255, 255, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(255, 255, 255, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 255, 255, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(255, 255, 255, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(255, 255, 255, 255);
 				break;
 			case (FishSkin.Piranha_Orange):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(113, 35, 19, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(113, 35, 19, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(239, 82, 35, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(113, 35, 19, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(113, 35, 19, 255);
 				break;
 			case (FishSkin.Piranha_Green):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(23, 56, 0, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(23, 56, 0, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(68, 170, 0, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(23, 56, 0, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(23, 56, 0, 255);
 				break;
 			case (FishSkin.Piranha_Black):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(162, 162, 162, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(162, 162, 162, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(0, 0, 0, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(162, 162, 162, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(162, 162, 162, 255);
 				break;
 			case (FishSkin.Piranha_Purple):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(37, 7, 82, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(37, 7, 82, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(121, 41, 239, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(37, 7, 82, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(37, 7, 82, 255);
 				break;
 			case (FishSkin.Piranha_Blue):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(40, 55, 118, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(40, 55, 118, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(86, 120, 255, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(40, 55, 118, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(40, 55, 118, 255);
 				break;
 			case (FishSkin.Shark_Blue):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(0, 34, 85, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(0, 34, 85, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(95, 141, 211, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(0, 34, 85, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(0, 34, 85, 255);
 				break;
 			case (FishSkin.Shark_Pink):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(51, 51, 51, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(51, 51, 51, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 85, 153, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(51, 51, 51, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(51, 51, 51, 255);
 				break;
 			case (FishSkin.Shark_Yellow):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(92, 126, 50, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(92, 126, 50, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(229, 213, 0, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(92, 126, 50, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(92, 126, 50, 255);
 				break;
 			case (FishSkin.Piranha_Nemo):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(0, 0, 0, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(0, 0, 0, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 255, 255, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(255, 255, 255, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(255, 255, 255, 255);
 				break;
 			case (FishSkin.Piranha_Bumblebee):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(167, 130, 0, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(167, 130, 0, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 255, 255, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(191, 154, 25, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(191, 154, 25, 255);
 				break;
 			case (FishSkin.Piranha_Reddit):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(255, 255, 255, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(255, 255, 255, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 255, 255, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(227, 227, 227, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(227, 227, 227, 255);
@@ -200,13 +200,13 @@ public class FishScript : MonoBehaviour {
 				tailDefaultColor = tailSVGRenderer.color = new Color32(20, 19, 20, 255);
 				break;
 			case (FishSkin.Shark_Grey):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(135, 135, 135, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(135, 135, 135, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(193, 193, 193, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(135, 135, 135, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(135, 135, 135, 255);
 				break;
 			case (FishSkin.Piranha_Magenta_Green):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(163, 238, 49, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(163, 238, 49, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(216, 0, 203, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(163, 238, 49, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(163, 238, 49, 255);
@@ -217,13 +217,13 @@ public class FishScript : MonoBehaviour {
 				tailDefaultColor = tailSVGRenderer.color = new Color32(22, 22, 22, 255);
 				break;
 			case (FishSkin.Piranha_Baby_Pink):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(251, 203, 203, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(251, 203, 203, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(255, 119, 119, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(251, 203, 203, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(251, 203, 203, 255);
 				break;
 			case (FishSkin.Piranha_Baby_Yellow):
-				hairDefaultColor = hairSVGRenderer.color = new Color32(163, 71, 193, 255);
+				if(hair != null) hairDefaultColor = hairSVGRenderer.color = new Color32(163, 71, 193, 255);
 				bodyDefaultColor = bodySVGRenderer.color = new Color32(238, 213, 0, 255);
 				finDefaultColor = finLeftSVGRenderer.color = finRightSVGRenderer.color = new Color32(163, 71, 193, 255);
 				tailDefaultColor = tailSVGRenderer.color = new Color32(163, 71, 193, 255);

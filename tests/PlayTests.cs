@@ -53,6 +53,16 @@ public class PlayTests : GameTest
 	}
 
 	[Fact]
+	public void AFishWithoutHairStillTakesItsSkinsColours()
+	{
+		Object.Destroy(Game.poolManager.prefabFishes[(int)FishSkin.Piranha_Orange].transform.Find("Hair").gameObject);
+		Join();
+		Transform fish = PlayerPart("Group/Body").GetChild(0);
+		Assert.Equal(new Color32(239, 82, 35, 255), fish.Find("Body").GetComponent<SVGImporter.SVGRenderer>().color);
+		Assert.Equal(new Color32(113, 35, 19, 255), fish.Find("Tail").GetComponent<SVGImporter.SVGRenderer>().color);
+	}
+
+	[Fact]
 	public void TheStickSteersWithinTheBordersAndTheCameraAndGroupFollow()
 	{
 		Join();
