@@ -438,6 +438,7 @@ public class PlayerScript : Photon.MonoBehaviour
         playerDir = Vector2.zero;
         playerData.powerup = (byte)Powerup.None;
         playerData.timePowerupActivated = 0;
+        StopCoroutine("WaitAndDisablePowerup");
         boost = initBoostAmount;
         currentVelocity = Vector2.zero;
         transform.localEulerAngles = Vector3.zero;
@@ -1426,7 +1427,8 @@ public class PlayerScript : Photon.MonoBehaviour
         }
 
         ActivatePowerupEffect(_powerup);
-        StartCoroutine(WaitAndDisablePowerup(_timeOffset));
+        StopCoroutine("WaitAndDisablePowerup");
+        StartCoroutine("WaitAndDisablePowerup", _timeOffset);
     }
 
     private System.Collections.IEnumerator WaitAndDisablePowerup(float _timeOffset)

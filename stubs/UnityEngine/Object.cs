@@ -184,10 +184,10 @@ namespace UnityEngine
 			EngineLoop.StartCoroutine(this, _routine, null);
 		}
 
-		public void StartCoroutine(string _methodName)
+		public void StartCoroutine(string _methodName, object _value = null)
 		{
-			MethodInfo method = EngineLoop.FindMethod(GetType(), _methodName, 0);
-			EngineLoop.StartCoroutine(this, (IEnumerator)method.Invoke(this, null), _methodName);
+			MethodInfo method = EngineLoop.FindMethod(GetType(), _methodName, _value == null ? 0 : 1);
+			EngineLoop.StartCoroutine(this, (IEnumerator)method.Invoke(this, _value == null ? null : new[] { _value }), _methodName);
 		}
 
 		public void StopCoroutine(string _methodName)
