@@ -186,8 +186,7 @@ namespace UnityEngine
 
 		public void StartCoroutine(string _methodName, object _value = null)
 		{
-			MethodInfo method = EngineLoop.FindMethod(GetType(), _methodName, _value == null ? 0 : 1);
-			EngineLoop.StartCoroutine(this, (IEnumerator)method.Invoke(this, _value == null ? null : new[] { _value }), _methodName);
+			EngineLoop.StartCoroutine(this, (IEnumerator)EngineLoop.Send(this, _methodName, _value == null ? new object[0] : new[] { _value }), _methodName);
 		}
 
 		public void StopCoroutine(string _methodName)
