@@ -117,6 +117,16 @@ public class OthersTests : GameTest
 		Assert.Equal(new Vector3(target.x, target.y + 6 * 0.1f, 0), Remote.playerDataScript.playerLatestState.posEstimated);
 		Run("wait 1");
 		Assert.True(Vector2.Distance(remoteObject.transform.position, Remote.playerDataScript.playerLatestState.posEstimated) < 0.01f);
+		Vector3 bobAt = remoteObject.transform.position;
+		PhotonPlayer bob = actor;
+		actor = PhotonServer.AddActor();
+		Vector3 annAt = Local.playerTransform.position + new Vector3(-5, 0, 0);
+		PhotonServer.Instantiate(actor, "Player", annAt, Quaternion.identity, new object[] { (byte)1, "Ann", annAt });
+		Run("wait 0.04");
+		SendState(annAt, _name: "Ann");
+		Run("wait 1");
+		Assert.Equal(bobAt, remoteObject.transform.position);
+		actor = bob;
 		SendState(target, _score: 30, _name: "Robert");
 		Assert.Equal("Robert", Text(Remote.nametag.Find("Ingame Name Label")));
 		Assert.Equal("2", Text(Remote.nametag.Find("Ingame Name Label/Level/Level Label")));

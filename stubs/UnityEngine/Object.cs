@@ -112,7 +112,10 @@ namespace UnityEngine
 			}
 			for(Type type = _from.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType) {
 				foreach(FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) {
+					// As in Unity, a field of a plain class is not copied: each copy keeps what its own constructor made.
+					Type fieldType = field.FieldType;
+					bool copied = fieldType.IsValueType || fieldType.IsArray || fieldType == typeof(string) || typeof(Object).IsAssignableFrom(fieldType);
+					if(copied && (field.IsPublic || field.IsDefined(typeof(SerializeField), false))) {
 						field.SetValue(_to, Remap(field.GetValue(_from), _map));
 					}
 				}
