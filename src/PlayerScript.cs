@@ -1014,6 +1014,7 @@ public class PlayerScript : Photon.MonoBehaviour
             player.mapmarker.gameObject.SetActive(false);
             player.nametag.gameObject.SetActive(false);
             DeactivatePowerupEffects();
+            StopCoroutine("WaitAndDisablePowerup");
             ActivateDeathEffect(_powerUpThatKilled);
             StartCoroutine(WaitBeforeCompleteDeath(_powerUpThatKilled));
         }
