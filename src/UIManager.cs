@@ -150,16 +150,24 @@ public class UIManager : MonoBehaviour {
 			yield return null;
 		}
 
-		ShowMenu(menuIngame);
-		shownLevel = 0;
-		OnPlayerScoreIncreased(0);
-		labelPowerup.text = "";
+		ShowIngameMenu();
 		Manager.instance.audioManager.CrossfadeMusic(Music.Ingame);
 
 		if(OnGameStarted != null) {
 
 			OnGameStarted();
 		}
+	}
+
+	/// <summary>
+	/// A new game, or a respawn, starts with no score and no power-up.
+	/// </summary>
+	private void ShowIngameMenu() {
+
+		ShowMenu(menuIngame);
+		shownLevel = 0;
+		OnPlayerScoreIncreased(0);
+		labelPowerup.text = "";
 	}
 
 	private void OnMultiplayerRoomLeft() {
@@ -326,7 +334,7 @@ public class UIManager : MonoBehaviour {
 	public void PlayAgain() {
 
 		Manager.instance.audioManager.PlaySoundFx(SoundFX.ButtonClick);
-		ShowMenu(menuIngame);
+		ShowIngameMenu();
 		Manager.instance.gameManager.RespawnPlayer();
 	}
 

@@ -79,12 +79,15 @@ public class OthersTests : GameTest
 	}
 
 	/// <summary>
-	/// The local player, with 40 points, is eaten by a far bigger remote player.
+	/// The local player, with 40 points from a swimmer, is eaten by a far bigger remote player.
 	/// </summary>
 	private void DieByABiggerRemote()
 	{
 		JoinWithRemote(new Vector3(10, 0, 0), 100000);
-		Data.score = 40;
+		Transform swimmer = Swimmers.GetChild(0);
+		swimmer.GetComponent<EatableScript>().size = 40;
+		swimmer.position = Local.playerTransform.position;
+		Run("wait 0.04");
 		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
 	}
 
@@ -253,6 +256,8 @@ public class OthersTests : GameTest
 		GameObject fish = Local.playerTransform.Find("Group/Body").GetChild(0).gameObject;
 		Assert.Equal(0, Data.score);
 		Assert.Equal(5, Data.state);
+		Assert.Equal("0", Label("Canvas/Ingame Menu/Ingame Score Label"));
+		Assert.Equal("Level 1", Label("Canvas/Ingame Menu/Ingame Level Label"));
 		Run("wait 0.2");
 		Assert.False(fish.activeSelf);
 		Run("wait 0.2");
