@@ -878,6 +878,7 @@ public class GameManager : MonoBehaviour
         if (playerIndex > -1)
         {
             Manager.instance.poolManager.ReturnUIPlayerName(_player.nametag.gameObject);
+            _player.RemoveCrosshair();
             // localPlayer must be set, because its id is read unconditionally. The local player
             // uses the shared UI map marker, while other players return pooled map dots.
             if (_player.id == localPlayer.id)
@@ -904,6 +905,7 @@ public class GameManager : MonoBehaviour
                 {
                     Manager.instance.poolManager.ReturnUIPlayerName(players[i].nametag.gameObject);
                 }
+                players[i].RemoveCrosshair();
                 // localPlayer must not be null here, even when a player's nametag or marker is.
                 if (players[i].id == localPlayer.id)
                 {

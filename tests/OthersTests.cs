@@ -299,16 +299,18 @@ public class OthersTests : GameTest
 	}
 
 	[Fact]
-	public void ALeavingPlayerIsRemovedWithItsNametagAndMapDot()
+	public void ALeavingPlayerIsRemovedWithItsNametagMapDotAndCrosshair()
 	{
 		JoinWithRemote(new Vector3(10, 0, 0));
+		SendState(remoteObject.transform.position, _powerup: Powerup.Laser, _time: PhotonNetwork.ServerTimestamp);
 		Player remote = Remote;
+		RectTransform crosshair = remote.crosshair;
 		PhotonServer.RemoveActor(actor);
 		Assert.DoesNotContain(remote, Game.gameManager.players);
 		Assert.Null(remoteObject.transform.parent);
 		Assert.Equal(Game.poolManager.transform, remote.nametag.parent);
 		Assert.Equal(Game.poolManager.transform, remote.mapmarker.parent);
-		Assert.False(remote.nametag.gameObject.activeSelf || remote.mapmarker.gameObject.activeSelf);
+		Assert.False(remote.nametag.gameObject.activeSelf || remote.mapmarker.gameObject.activeSelf || crosshair.gameObject.activeSelf);
 	}
 
 	[Fact]
