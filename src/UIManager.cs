@@ -172,6 +172,7 @@ public class UIManager : MonoBehaviour {
 
 	private void OnMultiplayerRoomLeft() {
 
+		StopCoroutine("RollPowerup");
 		ShowMenu(menuMain);
 		Manager.instance.audioManager.CrossfadeMusic(Music.MainMenu);
 	}
@@ -339,10 +340,11 @@ public class UIManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The menu button: leaves the room and goes back to the main menu.
+	/// The menu button: leaves the room and goes back to the main menu, stopping the game's sounds.
 	/// </summary>
 	public void BackToMenu() {
 
+		Manager.instance.audioManager.StopGlobalSoundFX();
 		Manager.instance.audioManager.PlaySoundFx(SoundFX.ButtonBackClick);
 		Manager.instance.networkingManager.LeaveGame();
 	}

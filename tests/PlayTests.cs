@@ -262,8 +262,13 @@ public class PlayTests : GameTest
 		Run("UIManager.BackToMenu", "wait 0.04");
 		Assert.False(PhotonNetwork.inRoom);
 		Join();
-		Run("UIManager.BackToMenu", "UIManager.BackToMenu", "wait 0.04");
+		Powerups.GetChild(0).position = Local.playerTransform.position;
+		Run("wait 0.04");
+		Game.gameManager.SetPlayerPowerup((byte)Powerup.Wave);
+		Run("action1", "wait 0.04", "release", "UIManager.BackToMenu", "UIManager.BackToMenu", "wait 0.04");
 		Assert.False(PhotonNetwork.inRoom);
+		Assert.Equal("Normal", Game.audioManager.audioMixer.currentSnapshot.name);
+		Assert.False(Game.audioManager.soundfxPowerupActivatedWave.isPlaying || Game.audioManager.soundfxPowerupRoulette.isPlaying);
 		Assert.Equal(GameState.Ended, Game.gameManager.gameState);
 		Assert.Null(Game.gameManager.players);
 		Assert.Null(GameObject.Find("Player(Clone)"));
@@ -273,6 +278,7 @@ public class PlayTests : GameTest
 		Assert.True(GameObject.Find("Canvas/Main Menu") != null);
 		Run("wait 2.5");
 		Assert.True(Game.audioManager.musicMainMenu.isPlaying);
+		Assert.Equal(0, Game.gameManager.GetPlayerPowerup());
 		Join();
 		Assert.Single(Game.gameManager.players);
 		Assert.Equal(600, Swimmers.childCount);
