@@ -65,6 +65,18 @@ public abstract class GameTest : IDisposable
 		Run("UIManager.Play", "wait 0.1");
 	}
 
+	/// <summary>
+	/// Puts a swimmer where the local fish is; the next frame it is eaten.
+	/// </summary>
+	protected static Transform FeedSwimmer(int _size = 1)
+	{
+		Transform swimmer = Swimmers.GetChild(0);
+		swimmer.GetComponent<EatableScript>().size = _size;
+		swimmer.position = Local.playerTransform.position;
+		Run("wait 0.04");
+		return swimmer;
+	}
+
 	protected static List<string> Events { get { return FlurryAnalytics.events.Select(loggedEvent => loggedEvent.name).ToList(); } }
 
 	protected static string Label(string _path)

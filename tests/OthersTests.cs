@@ -84,10 +84,7 @@ public class OthersTests : GameTest
 	private void DieByABiggerRemote()
 	{
 		JoinWithRemote(new Vector3(10, 0, 0), 100000);
-		Transform swimmer = Swimmers.GetChild(0);
-		swimmer.GetComponent<EatableScript>().size = 40;
-		swimmer.position = Local.playerTransform.position;
-		Run("wait 0.04");
+		FeedSwimmer(40);
 		SendEvent(0, actor.ID, PhotonNetwork.player.ID, 100000);
 	}
 

@@ -12,18 +12,6 @@ public class PlayTests : GameTest
 		return Local.playerTransform.Find(_path);
 	}
 
-	/// <summary>
-	/// Puts a swimmer where the local fish is; the next frame it is eaten.
-	/// </summary>
-	private static Transform FeedSwimmer(int _size = 1)
-	{
-		Transform swimmer = Swimmers.GetChild(0);
-		swimmer.GetComponent<EatableScript>().size = _size;
-		swimmer.position = Local.playerTransform.position;
-		Run("wait 0.04");
-		return swimmer;
-	}
-
 	[Fact]
 	public void PlayJoinsARoomAndSpawnsThePlayerTheWorldAndTheIngameMusic()
 	{
