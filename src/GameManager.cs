@@ -141,8 +141,7 @@ public class GameManager : MonoBehaviour
     {
         using (AndroidJavaClass version = new AndroidJavaClass("android.os.Build$VERSION"))
         {
-            int sdkInt = version.GetStatic<int>("SDK_INT");
-            return sdkInt;
+            return version.GetStatic<int>("SDK_INT");
         }
     }
     #endregion Subscriptions
@@ -172,7 +171,7 @@ public class GameManager : MonoBehaviour
         mapItems = new MapItem[]
         {
             new MapItem(new Vector3(-13.4f, -59.2f, 0), 2.7f), // Ukraine
-            new MapItem(new Vector3(54.7f, 19.6f, 0), 2.7f), // India: 
+            new MapItem(new Vector3(54.7f, 19.6f, 0), 2.7f), // India
             new MapItem(new Vector3(38.7f, -70.48f, 0), 2.7f), // New Zealand
             new MapItem(new Vector3(-65.24f, 58.9f, 0), 2.7f), // Canada
             new MapItem(new Vector3(57.5f, 66.9f, 0), 2.55f), // Russia
@@ -180,8 +179,8 @@ public class GameManager : MonoBehaviour
             new MapItem(new Vector3(-46.4f, -23.3f, 0), 2.55f), // Brazil
             new MapItem(new Vector3(29f, -13.8f, 0), 2.55f), // Congo
             new MapItem(new Vector3(-58.9f, -71.5f, 0), 2.05f), // Antarctica
-            new MapItem(new Vector3(68.93f, -38.1f, 0), 2.05f), // Australia: 
-            new MapItem(new Vector3(-37.2f, 24.6f, 0), 2.05f) // USA: 
+            new MapItem(new Vector3(68.93f, -38.1f, 0), 2.05f), // Australia
+            new MapItem(new Vector3(-37.2f, 24.6f, 0), 2.05f) // USA
         };
 
         // Thresholds must rise strictly and the first must be 0, so that every non-negative score
@@ -522,7 +521,7 @@ public class GameManager : MonoBehaviour
 
     private void OnPlayerPowerupDeactivated()
     {
-        playerPowerup = 0;
+        playerPowerup = (byte)Powerup.None;
     }
 
     /// <summary>
@@ -682,7 +681,7 @@ public class GameManager : MonoBehaviour
         if (localPlayer != null)
         {
             playerScore = 0;
-            playerPowerup = 0;
+            playerPowerup = (byte)Powerup.None;
             mainCameraComponent.orthographicSize = initCameraSize;
             localPlayer.playerTransform.position = GetSpawnPosition();
             FocusCameraOnTransform(localPlayer.playerTransform);
@@ -838,7 +837,7 @@ public class GameManager : MonoBehaviour
         }
 
         playerScore = _score;
-        playerPowerup = 0;
+        playerPowerup = (byte)Powerup.None;
     }
 
     void OnPlayerDied(int _score, Powerup _powerupThatKilled)
@@ -852,7 +851,7 @@ public class GameManager : MonoBehaviour
         Manager.instance.gameManager.gameState = GameState.Ended;
         RemoveAllPlayers();
         ClearEnvironment();
-        playerPowerup = 0;
+        playerPowerup = (byte)Powerup.None;
     }
 
     /// <summary>
