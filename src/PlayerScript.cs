@@ -231,7 +231,7 @@ public class PlayerScript : Photon.MonoBehaviour
                             if (playerData.state == 1 || playerData.state == 3)
                             {
                                 attacker.playerTransform.position = new Vector2(bufferX, bufferY);
-                                SendPlayerDeath(bufferAttacker, attacker.photonPlayer, (Powerup)Powerup.Laser);
+                                SendPlayerDeath(bufferAttacker, attacker.photonPlayer, Powerup.Laser);
                             }
                         }
                     }
@@ -277,7 +277,7 @@ public class PlayerScript : Photon.MonoBehaviour
                             Manager.instance.achievementManager.CompleteAchivement(3);
                         }
                     }
-                    else if (bufferPowerup == 0)
+                    else if (bufferPowerup == (byte)Powerup.None)
                     {
                         Manager.instance.gameManager.localPlayer.playerScript.statEnemiesKilledByEating++;
                         if (Manager.instance.gameManager.localPlayer.playerScript.statEnemiesKilledByEating == 5)
@@ -383,7 +383,7 @@ public class PlayerScript : Photon.MonoBehaviour
         UpdatePlayerValues(playerData.score);
         playerGroup.gameObject.SetActive(true);
         playerBody.gameObject.SetActive(true);
-        if (playerData.powerup == 0)
+        if (playerData.powerup == (byte)Powerup.None)
         {
             DeactivatePowerupEffects();
         }
@@ -634,15 +634,13 @@ public class PlayerScript : Photon.MonoBehaviour
     {
         byte level = Manager.instance.gameManager.GetLevelForScore(_score).level;
         float progression = Manager.instance.gameManager.GetLevelProgression(_score);
-        float scale = 1 + progression * level;
-        return scale;
+        return 1 + progression * level;
     }
 
     public float GetNormalSpeedForScore(int _score, int _level)
     {
-        float speed = 0.0f;
         float initSpeed = 6.0f;
-        speed = initSpeed - Manager.instance.gameManager.GetLevelProgression(_score) * _level * 0.45f;
+        float speed = initSpeed - Manager.instance.gameManager.GetLevelProgression(_score) * _level * 0.45f;
         if (speed < minSpeed)
         {
             speed = minSpeed;
@@ -942,7 +940,7 @@ public class PlayerScript : Photon.MonoBehaviour
             objectBuffer["s"] = playerData.score;
             objectBuffer["px"] = (double)transform.position.x;
             objectBuffer["py"] = (double)transform.position.y;
-            if (playerData.powerup != (byte)(Powerup.None) && playerData.powerup != (byte)(Powerup.Laser))
+            if (playerData.powerup != (byte)Powerup.None && playerData.powerup != (byte)Powerup.Laser)
             {
                 objectBuffer["p"] = (int)playerData.powerup;
             }
@@ -985,7 +983,7 @@ public class PlayerScript : Photon.MonoBehaviour
             objectBuffer["s"] = playerData.score;
             if (_killerPowerup != Powerup.None)
             {
-                objectBuffer["p"] = (int)((byte)_killerPowerup);
+                objectBuffer["p"] = (int)_killerPowerup;
             }
             objectBuffer["st"] = 4;
             byte[] bufferToSend = SimpleBSON.Dump(objectBuffer);
@@ -1059,13 +1057,13 @@ public class PlayerScript : Photon.MonoBehaviour
         if ((powerup == Powerup.None || powerup == Powerup.Boost || powerup == Powerup.Laser) && (_enemyPowerup == Powerup.None || _enemyPowerup == Powerup.Boost || _enemyPowerup == Powerup.Laser))
         {
             // Tie if powerups >= score diff
-            float score = GetPlayerScale(playerData.score);
-            float enemy = GetPlayerScale(_enemyScore);
-            if (score >= enemy + enemy * 0.25f)
+            float scale = GetPlayerScale(playerData.score);
+            float enemyScale = GetPlayerScale(_enemyScore);
+            if (scale >= enemyScale + enemyScale * 0.25f)
             {
                 result = EnemyCollision.Win;
             }
-            else if (enemy >= score + score * 0.25f)
+            else if (enemyScale >= scale + scale * 0.25f)
             {
                 result = EnemyCollision.Lose;
             }
@@ -1114,18 +1112,18 @@ public class PlayerScript : Photon.MonoBehaviour
                 {
                     if (Input.touchCount > 0)
                     {
-                        Vector3 t = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
-                        t = new Vector3(t.x, t.y, 0.0f);
-                        distanceToLastInput = Vector2.Distance(t, transform.position);
+                        Vector3 touchPosition = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
+                        touchPosition = new Vector3(touchPosition.x, touchPosition.y, 0.0f);
+                        distanceToLastInput = Vector2.Distance(touchPosition, transform.position);
                         if (distanceToLastInput <= 1.0f)
                         {
                             playerDir = Vector2.SmoothDamp(playerData.dir, Vector2.zero, ref currentVelocity, 0.25f);
                         }
                         else
                         {
-                            playerDir = transform.position - t;
+                            playerDir = transform.position - touchPosition;
                             playerDir.Normalize();
-                            playerGroup.rotation = Quaternion.LookRotation(Vector3.forward, -(t - transform.position));
+                            playerGroup.rotation = Quaternion.LookRotation(Vector3.forward, -(touchPosition - transform.position));
                             playerData.rot = playerGroup.localEulerAngles.z;
                         }
                     }
@@ -1256,8 +1254,7 @@ public class PlayerScript : Photon.MonoBehaviour
             else if (playerData.powerup == (byte)Powerup.Aquarium)
             {
                 speed = normalSpeed * 0.5f;
-                Quaternion rotation;
-                rotation = new Quaternion();
+                Quaternion rotation = new Quaternion();
                 rotation.eulerAngles = new Vector3(0, 0, -playerData.rot);
                 playerFXAquarium.transform.localRotation = rotation;
             }
@@ -1267,12 +1264,12 @@ public class PlayerScript : Photon.MonoBehaviour
                 bool pressedPowerup = false;
                 if (Manager.instance.dataManager.settingsControlMethod == 1) // touch controll
                 {
-                    pressedBoost = Input.touchCount >= 2 ? true : false;
+                    pressedBoost = Input.touchCount >= 2;
                 }
                 else
                 {
-                    pressedBoost = playerInputDevice.Action2.IsPressed ? true : false;
-                    pressedPowerup = playerInputDevice.Action1.IsPressed ? true : false;
+                    pressedBoost = playerInputDevice.Action2.IsPressed;
+                    pressedPowerup = playerInputDevice.Action1.IsPressed;
                     playerInputDevice.Action1.ClearInputState();
                     playerInputDevice.Action2.ClearInputState();
                 }
@@ -1470,8 +1467,7 @@ public class PlayerScript : Photon.MonoBehaviour
         {
             PlaySound(SoundFX.DeathLaser);
             playerFishScript.Burn();
-            Quaternion rotation;
-            rotation = new Quaternion();
+            Quaternion rotation = new Quaternion();
             rotation.eulerAngles = new Vector3(0, 0, -playerData.rot);
             playerFXSmoke.transform.localRotation = rotation;
             playerFXSmoke.transform.localScale = new Vector3(playerData.scale, playerData.scale, playerData.scale);
@@ -1481,8 +1477,7 @@ public class PlayerScript : Photon.MonoBehaviour
         {
             PlaySoundDeathEaten();
             playerBody.gameObject.SetActive(false);
-            Quaternion rotation;
-            rotation = new Quaternion();
+            Quaternion rotation = new Quaternion();
             rotation.eulerAngles = new Vector3(0, 0, -playerData.rot);
             playerFXEaten.transform.localRotation = rotation;
             playerFXEaten.transform.localScale = new Vector3(playerData.scale, playerData.scale, playerData.scale);
@@ -1590,14 +1585,14 @@ public class PlayerScript : Photon.MonoBehaviour
     {
         RaiseEventOptions options = new RaiseEventOptions();
         options.InterestGroup = (byte)group;
-        PhotonNetwork.RaiseEvent((byte)2, _buffer, false, options);
+        PhotonNetwork.RaiseEvent(2, _buffer, false, options);
         PhotonNetwork.SendOutgoingCommands();
     }
 
     public void PlaySoundDeathEaten()
     {
-        int s = Random.Range(1, 6);
-        switch (s)
+        int randomInt = Random.Range(1, 6);
+        switch (randomInt)
         {
             case 1:
                 PlaySound(SoundFX.DeathEaten1);
