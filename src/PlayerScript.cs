@@ -1056,7 +1056,7 @@ public class PlayerScript : Photon.MonoBehaviour
 
         if ((powerup == Powerup.None || powerup == Powerup.Boost || powerup == Powerup.Laser) && (_enemyPowerup == Powerup.None || _enemyPowerup == Powerup.Boost || _enemyPowerup == Powerup.Laser))
         {
-            // Tie if powerups >= score diff
+            // A tie unless one fish is at least a quarter bigger than the other
             float scale = GetPlayerScale(playerData.score);
             float enemyScale = GetPlayerScale(_enemyScore);
             if (scale >= enemyScale + enemyScale * 0.25f)
